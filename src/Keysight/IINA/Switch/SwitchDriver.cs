@@ -68,9 +68,10 @@ namespace Keysight.IINA.Switch
             }
 
             Trace.WriteLine("Creating the IVI AgMWSwitch for resource " + resource + ".");
-            // Creates the COM driver by class id rather than through a referenced type, so the
-            // driver must be registered on the machine.
-            Type tDriver = Marshal.GetTypeFromCLSID(new Guid("79C13590-0D8B-42E3-B61A-6286520F9588"));
+            // Creates the COM driver by class id rather than through a referenced type; where COM
+            // gives no type, the class of this assembly with that id stands in for the driver.
+            var clsid = new Guid("79C13590-0D8B-42E3-B61A-6286520F9588");
+            Type tDriver = Marshal.GetTypeFromCLSID(clsid) ?? typeof(SwitchDriver).Assembly.GetTypes().First(t => t.GUID == clsid);
             mDriver[index] = (AgMWSwitch) Activator.CreateInstance(tDriver);
 
             Trace.WriteLine("Calling IVI Initialize method on the IVI driver.");

@@ -1,5 +1,7 @@
 using Keysight.IINA.mmWave;
 using System;
+using System.Diagnostics;
+using Agilent.AgMWSwitch.Interop;
 
 namespace Keysight.IINA.Switch
 {
@@ -129,5 +131,439 @@ namespace Keysight.IINA.Switch
 
         public abstract SwitchPathStatus CanConnect(ISwitchChannel channel1, ISwitchChannel channel2);
 
+    }
+
+    /// <summary>
+    /// Routing for the M9155C, where each source connects to channel 1 or 2 of its own switch.
+    /// </summary>
+    internal sealed class SwitchPathM9155C : SwitchPath
+    {
+        readonly Agilent.AgMWSwitch.Interop.IAgMWSwitchRoute mSwitchingRoute;
+
+        /// <summary>
+        /// The route must be stored before Connect runs, because Connect can call SetEndpoint,
+        /// which drives the hardware.
+        /// </summary>
+        internal SwitchPathM9155C(
+            IAgMWSwitchRoute route,
+            ISwitchChannel defaultPath1In, ISwitchChannel defaultPath1Out,
+            ISwitchChannel defaultPath2In, ISwitchChannel defaultPath2Out) :
+            base(
+                defaultPath1In, defaultPath1Out,
+                defaultPath2In, defaultPath2Out)
+        {
+            mSwitchingRoute = route;
+
+            // Closes the default routes at construction so the hardware state matches the tracked
+            // endpoints.
+            Connect(defaultPath1In, defaultPath1Out);
+            Connect(defaultPath2In, defaultPath2Out);
+        }
+
+        public override SwitchPathStatus CanConnect(
+            ISwitchChannel channel1, ISwitchChannel channel2)
+        {
+            // Only a source channel can be the first argument. Anything else is refused before the
+            // name is checked.
+            if (!channel1.IsSourceChannel)
+            {
+                return SwitchPathStatus.OnSourceChannelOnly;
+            }
+
+            switch (channel1.Name)
+            {
+                case SOURCE_COM1:
+                    switch (channel2.Name)
+                    {
+                        case C1_SW1_CH1:
+                        case C1_SW1_CH2:
+                            // A route counts as Connected only when it matches the endpoint
+                            // currently tracked for this source. Any other allowed target reports
+                            // CanConnect.
+                            if (mCom1Endpoint.Name.Equals(channel2.Name))
+                            {
+                                return SwitchPathStatus.Connected;
+                            }
+                            return SwitchPathStatus.CanConnect;
+                            
+
+                        default:
+                            return SwitchPathStatus.NotSupported;
+                    }
+
+                case SOURCE_COM2:
+                    switch (channel2.Name)
+                    {
+                        case C1_SW2_CH1:
+                        case C1_SW2_CH2:
+                            if (mCom2Endpoint.Name.Equals(channel2.Name))
+                            {
+                                return SwitchPathStatus.Connected;
+                            }
+                            return SwitchPathStatus.CanConnect;
+                            
+                        default:
+                            return SwitchPathStatus.NotSupported;
+                    }
+
+            }
+
+            // Reached when channel1 is a source channel but neither SOURCE_COM1 nor SOURCE_COM2.
+            return SwitchPathStatus.NotSupported;
+        }
+
+        /// <summary>
+        /// A fixed settling time for every route on this module, independent of the channels.
+        /// </summary>
+        public override int SettlingTime(ISwitchChannel channel1, ISwitchChannel channel2)
+        {
+            return 1;
+        }
+
+        protected override void SetEndpoint(
+            ISwitchChannel input, ISwitchChannel output)
+        {
+            switch (input.Name)
+            {
+                case SOURCE_COM1:
+                    // Skips the hardware call when the requested output is already the tracked
+                    // endpoint, so repeating a connect has no effect.
+                    if (!output.Equals(mCom1Endpoint))
+                    {
+                        // The endpoint is recorded before the channel closes. If CloseChannel
+                        // throws, the tracked state already names the new output.
+                        mCom1Endpoint = (SwitchChannel)output;
+
+                        // An output name not listed here updates the tracked endpoint without
+                        // touching the hardware.
+                        switch (mCom1Endpoint.Name)
+                        {
+                            case C1_SW1_CH1:
+                                mSwitchingRoute.CloseChannel("b1ch1");
+                                break;
+
+                            case C1_SW1_CH2:
+                                mSwitchingRoute.CloseChannel("b1ch2");
+                                break;
+
+                        }
+                    }
+
+                    break;
+
+                case SOURCE_COM2:
+                    if (!output.Equals(mCom2Endpoint))
+                    {
+                        mCom2Endpoint = (SwitchChannel)output;
+
+                        switch (mCom2Endpoint.Name)
+                        {
+                            case C1_SW2_CH1:
+                                mSwitchingRoute.CloseChannel("b2ch1");
+                                break;
+
+                            case C1_SW2_CH2:
+                                mSwitchingRoute.CloseChannel("b2ch2");
+                                break;
+                        }
+                    }
+
+                    break;
+
+                // Only the two source names are expected here, so any other input is treated as an
+                // internal error.
+                default:
+                    throw new ApplicationException("Error in the implementation, shouldn't ever get here!");
+
+            }
+
+        }
+
+    }
+
+    /// <summary>
+    /// Routing for the M9156C. The logical channels 2 and 4 map to driver channels 1 and 2.
+    /// </summary>
+    internal sealed class SwitchPathM9156C : SwitchPath
+    {
+        readonly Agilent.AgMWSwitch.Interop.IAgMWSwitchRoute mSwitchingRoute;
+
+        internal SwitchPathM9156C(
+            IAgMWSwitchRoute route,
+            ISwitchChannel defaultPath1In, ISwitchChannel defaultPath1Out,
+            ISwitchChannel defaultPath2In, ISwitchChannel defaultPath2Out) :
+            base(
+                defaultPath1In, defaultPath1Out,
+                defaultPath2In, defaultPath2Out)
+        {
+            mSwitchingRoute = route;
+
+            Connect(defaultPath1In, defaultPath1Out);
+            Connect(defaultPath2In, defaultPath2Out);
+        }
+
+        /// <summary>
+        /// Only channels 2 and 4 of each switch are offered. Channels 1 and 3 report NotSupported.
+        /// </summary>
+        public override SwitchPathStatus CanConnect(
+            ISwitchChannel channel1, ISwitchChannel channel2)
+        {
+            if (!channel1.IsSourceChannel)
+            {
+                return SwitchPathStatus.OnSourceChannelOnly;
+            }
+
+            switch (channel1.Name)
+            {
+                case SOURCE_COM1:
+                    switch (channel2.Name)
+                    {
+                        case C1_SW1_CH2:
+                        case C1_SW1_CH4:
+                            if (mCom1Endpoint.Name.Equals(channel2.Name))
+                            {
+                                return SwitchPathStatus.Connected;
+                            }
+                            return SwitchPathStatus.CanConnect;
+                            
+
+                        default:
+                            return SwitchPathStatus.NotSupported;
+                    }
+
+                case SOURCE_COM2:
+                    switch (channel2.Name)
+                    {
+                        case C1_SW2_CH2:
+                        case C1_SW2_CH4:
+                            if (mCom2Endpoint.Name.Equals(channel2.Name))
+                            {
+                                return SwitchPathStatus.Connected;
+                            }
+                            return SwitchPathStatus.CanConnect;
+                            
+                        default:
+                            return SwitchPathStatus.NotSupported;
+                    }
+
+            }
+
+            return SwitchPathStatus.NotSupported;
+
+        }
+        /// <summary>
+        /// Settling time for this module is 30, compared with 1 on the M9155C.
+        /// </summary>
+        public override int SettlingTime(ISwitchChannel channel1, ISwitchChannel channel2)
+        {
+            return 30;
+        }
+
+        protected override void SetEndpoint(
+            ISwitchChannel input, ISwitchChannel output)
+        {
+            switch (input.Name)
+            {
+                case SOURCE_COM1:
+                    // Skips the hardware call when the output is unchanged.
+                    if (!output.Equals(mCom1Endpoint))
+                    {
+                        mCom1Endpoint = (SwitchChannel)output;
+
+                        switch (mCom1Endpoint.Name)
+                        {
+                            // The logical channel name and the driver channel differ: CH2 closes
+                            // "b1ch1" and CH4 closes "b1ch2".
+                            case C1_SW1_CH2:
+                                mSwitchingRoute.CloseChannel("b1ch1");
+                                break;
+
+                            case C1_SW1_CH4:
+                                mSwitchingRoute.CloseChannel("b1ch2");
+                                break;
+
+                        }
+                    }
+
+                    break;
+
+                case SOURCE_COM2:
+                    if (!output.Equals(mCom2Endpoint))
+                    {
+                        mCom2Endpoint = (SwitchChannel)output;
+
+                        switch (mCom2Endpoint.Name)
+                        {
+                            // CH2 closes "b2ch1" and CH4 closes "b2ch2", the same offset mapping
+                            // as on switch 1.
+                            case C1_SW2_CH2:
+                                mSwitchingRoute.CloseChannel("b2ch1");
+                                break;
+
+                            case C1_SW2_CH4:
+                                mSwitchingRoute.CloseChannel("b2ch2");
+                                break;
+                        }
+                    }
+
+                    break;
+
+                default:
+                    throw new ApplicationException("Error in the implementation, shouldn't ever get here!");
+
+            }
+
+        }
+
+    }
+
+    /// <summary>
+    /// Routing for the M9161D, where each source reaches all four channels of its own switch with a
+    /// one-to-one name mapping.
+    /// </summary>
+    internal sealed class SwitchPathM9161D : SwitchPath
+    {
+        readonly Agilent.AgMWSwitch.Interop.IAgMWSwitchRoute mSwitchingRoute;
+
+        internal SwitchPathM9161D(
+            IAgMWSwitchRoute route,
+            ISwitchChannel defaultPath1In, ISwitchChannel defaultPath1Out,
+            ISwitchChannel defaultPath2In, ISwitchChannel defaultPath2Out) :
+            base(
+                defaultPath1In, defaultPath1Out,
+                defaultPath2In, defaultPath2Out)
+        {
+            mSwitchingRoute = route;
+
+            Connect(defaultPath1In, defaultPath1Out);
+            Connect(defaultPath2In, defaultPath2Out);
+        }
+
+        /// <summary>
+        /// Channels on the other source's switch report NotSupported, for example SOURCE_COM1 with
+        /// C1_SW2_CH1.
+        /// </summary>
+        public override SwitchPathStatus CanConnect(
+            ISwitchChannel channel1, ISwitchChannel channel2)
+        {
+            if (!channel1.IsSourceChannel)
+            {
+                return SwitchPathStatus.OnSourceChannelOnly;
+            }
+
+            switch (channel1.Name)
+            {
+                case SOURCE_COM1:
+                    switch (channel2.Name)
+                    {
+                        case C1_SW1_CH1:
+                        case C1_SW1_CH2:
+                        case C1_SW1_CH3:
+                        case C1_SW1_CH4:
+                            if (mCom1Endpoint.Name.Equals(channel2.Name))
+                            {
+                                return SwitchPathStatus.Connected;
+                            }
+                            return SwitchPathStatus.CanConnect;
+
+                        default:
+                            return SwitchPathStatus.NotSupported;
+                    }
+
+                case SOURCE_COM2:
+                    switch (channel2.Name)
+                    {
+                        case C1_SW2_CH1:
+                        case C1_SW2_CH2:
+                        case C1_SW2_CH3:
+                        case C1_SW2_CH4:
+                            if (mCom2Endpoint.Name.Equals(channel2.Name))
+                            {
+                                return SwitchPathStatus.Connected;
+                            }
+                            return SwitchPathStatus.CanConnect;
+                            
+                        default:
+                            return SwitchPathStatus.NotSupported;
+                    }
+
+            }
+
+            return SwitchPathStatus.NotSupported;
+        }
+        public override int SettlingTime(ISwitchChannel channel1, ISwitchChannel channel2)
+        {
+            return 30;
+        }
+
+        protected override void SetEndpoint(
+            ISwitchChannel input, ISwitchChannel output)
+        {
+            switch (input.Name)
+            {
+                case SOURCE_COM1:
+                    // Skips the hardware call when the output is unchanged.
+                    if (!output.Equals(mCom1Endpoint))
+                    {
+                        // The endpoint is stored before the hardware call, so a failure in
+                        // CloseChannel leaves the tracked state ahead of the hardware.
+                        mCom1Endpoint = (SwitchChannel)output;
+
+                        switch (mCom1Endpoint.Name)
+                        {
+                            case C1_SW1_CH1:
+                                mSwitchingRoute.CloseChannel("b1ch1");
+                                break;
+
+                            case C1_SW1_CH2:
+                                mSwitchingRoute.CloseChannel("b1ch2");
+                                break;
+
+                            case C1_SW1_CH3:
+                                mSwitchingRoute.CloseChannel("b1ch3");
+                                break;
+
+                            case C1_SW1_CH4:
+                                mSwitchingRoute.CloseChannel("b1ch4");
+                                break;
+                        }
+                    }
+
+                    break;
+
+                case SOURCE_COM2:
+                    if (!output.Equals(mCom2Endpoint))
+                    {
+                        mCom2Endpoint = (SwitchChannel)output;
+
+                        switch (mCom2Endpoint.Name)
+                        {
+                            case C1_SW2_CH1:
+                                mSwitchingRoute.CloseChannel("b2ch1");
+                                break;
+
+                            case C1_SW2_CH2:
+                                mSwitchingRoute.CloseChannel("b2ch2");
+                                break;
+
+                            case C1_SW2_CH3:
+                                mSwitchingRoute.CloseChannel("b2ch3");
+                                break;
+
+                            case C1_SW2_CH4:
+                                mSwitchingRoute.CloseChannel("b2ch4");
+                                break;
+
+                        }
+                    }
+
+                    break;
+
+                // Any input other than the two sources is treated as an internal error.
+                default:
+                    throw new ApplicationException("Error in the implementation, shouldn't ever get here!");
+
+            }
+        }
     }
 }
