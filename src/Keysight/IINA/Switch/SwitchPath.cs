@@ -101,7 +101,8 @@ namespace Keysight.IINA.Switch
             // current route without error.
             if (channel1.IsSourceChannel &&
                 (CanConnect(channel1, channel2) == SwitchPathStatus.CanConnect ||
-                 CanConnect(channel1, channel2) == SwitchPathStatus.Equal))
+                 CanConnect(channel1, channel2) == SwitchPathStatus.Equal ||
+                 CanConnect(channel1, channel2) == SwitchPathStatus.Connected))
             {
                 return new[] { channel1, channel2 };
             }
