@@ -178,9 +178,9 @@ namespace Keysight.IINA.Switch
                         default:
                             break;
                     }
-                    mCom2Input = input.Name;
                 }               
             }
+            mCom2Input = input.Name;
         }
     }
 }
