@@ -84,10 +84,10 @@ namespace Keysight.IINA.Switch
             if (mDriver == null)
                 return;
 
-            // Closes every driver; a null slot left by a failed open would throw here.
+            // Closes every driver; a failed open leaves the slots after it null.
             foreach (var driver in mDriver)
             {
-                driver.Close();
+                driver?.Close();
             }
         }
 
