@@ -231,13 +231,9 @@ namespace Keysight.IINA.Switch
                     // endpoint, so repeating a connect has no effect.
                     if (!output.Equals(mCom1Endpoint))
                     {
-                        // The endpoint is recorded before the channel closes. If CloseChannel
-                        // throws, the tracked state already names the new output.
-                        mCom1Endpoint = (SwitchChannel)output;
-
                         // An output name not listed here updates the tracked endpoint without
                         // touching the hardware.
-                        switch (mCom1Endpoint.Name)
+                        switch (output.Name)
                         {
                             case C1_SW1_CH1:
                                 mSwitchingRoute.CloseChannel("b1ch1");
@@ -248,6 +244,7 @@ namespace Keysight.IINA.Switch
                                 break;
 
                         }
+                        mCom1Endpoint = (SwitchChannel)output;
                     }
 
                     break;
@@ -255,9 +252,7 @@ namespace Keysight.IINA.Switch
                 case SOURCE_COM2:
                     if (!output.Equals(mCom2Endpoint))
                     {
-                        mCom2Endpoint = (SwitchChannel)output;
-
-                        switch (mCom2Endpoint.Name)
+                        switch (output.Name)
                         {
                             case C1_SW2_CH1:
                                 mSwitchingRoute.CloseChannel("b2ch1");
@@ -267,6 +262,7 @@ namespace Keysight.IINA.Switch
                                 mSwitchingRoute.CloseChannel("b2ch2");
                                 break;
                         }
+                        mCom2Endpoint = (SwitchChannel)output;
                     }
 
                     break;
@@ -369,9 +365,7 @@ namespace Keysight.IINA.Switch
                     // Skips the hardware call when the output is unchanged.
                     if (!output.Equals(mCom1Endpoint))
                     {
-                        mCom1Endpoint = (SwitchChannel)output;
-
-                        switch (mCom1Endpoint.Name)
+                        switch (output.Name)
                         {
                             // The logical channel name and the driver channel differ: CH2 closes
                             // "b1ch1" and CH4 closes "b1ch2".
@@ -384,6 +378,7 @@ namespace Keysight.IINA.Switch
                                 break;
 
                         }
+                        mCom1Endpoint = (SwitchChannel)output;
                     }
 
                     break;
@@ -391,9 +386,7 @@ namespace Keysight.IINA.Switch
                 case SOURCE_COM2:
                     if (!output.Equals(mCom2Endpoint))
                     {
-                        mCom2Endpoint = (SwitchChannel)output;
-
-                        switch (mCom2Endpoint.Name)
+                        switch (output.Name)
                         {
                             // CH2 closes "b2ch1" and CH4 closes "b2ch2", the same offset mapping
                             // as on switch 1.
@@ -405,6 +398,7 @@ namespace Keysight.IINA.Switch
                                 mSwitchingRoute.CloseChannel("b2ch2");
                                 break;
                         }
+                        mCom2Endpoint = (SwitchChannel)output;
                     }
 
                     break;
@@ -506,11 +500,7 @@ namespace Keysight.IINA.Switch
                     // Skips the hardware call when the output is unchanged.
                     if (!output.Equals(mCom1Endpoint))
                     {
-                        // The endpoint is stored before the hardware call, so a failure in
-                        // CloseChannel leaves the tracked state ahead of the hardware.
-                        mCom1Endpoint = (SwitchChannel)output;
-
-                        switch (mCom1Endpoint.Name)
+                        switch (output.Name)
                         {
                             case C1_SW1_CH1:
                                 mSwitchingRoute.CloseChannel("b1ch1");
@@ -528,6 +518,7 @@ namespace Keysight.IINA.Switch
                                 mSwitchingRoute.CloseChannel("b1ch4");
                                 break;
                         }
+                        mCom1Endpoint = (SwitchChannel)output;
                     }
 
                     break;
@@ -535,9 +526,7 @@ namespace Keysight.IINA.Switch
                 case SOURCE_COM2:
                     if (!output.Equals(mCom2Endpoint))
                     {
-                        mCom2Endpoint = (SwitchChannel)output;
-
-                        switch (mCom2Endpoint.Name)
+                        switch (output.Name)
                         {
                             case C1_SW2_CH1:
                                 mSwitchingRoute.CloseChannel("b2ch1");
@@ -556,6 +545,7 @@ namespace Keysight.IINA.Switch
                                 break;
 
                         }
+                        mCom2Endpoint = (SwitchChannel)output;
                     }
 
                     break;

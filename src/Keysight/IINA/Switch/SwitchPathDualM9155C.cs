@@ -71,10 +71,7 @@ namespace Keysight.IINA.Switch
                 case SOURCE_COM1:
                     if (!output.Equals(mCom1Endpoint))
                     {
-                        // The endpoint is stored before the relays move, so if a relay call
-                        // throws, the stored state no longer matches the hardware.
-                        mCom1Endpoint = (SwitchChannel)output;
-                        switch (mCom1Endpoint.Name)
+                        switch (output.Name)
                         {
                             case C1_SW1_CH2:
                                 mSwitchingRoute[0].CloseChannel("b1ch2");
@@ -90,14 +87,14 @@ namespace Keysight.IINA.Switch
                             default:
                                 break;
                         }
+                        mCom1Endpoint = (SwitchChannel)output;
                     }
                     break;
 
                 case SOURCE_COM2:
                     if (!output.Equals(mCom2Endpoint))
                     {
-                        mCom2Endpoint = (SwitchChannel)output;
-                        switch (mCom2Endpoint.Name)
+                        switch (output.Name)
                         {
                             case C1_SW2_CH2:
                                 mSwitchingRoute[0].CloseChannel("b2ch2");
@@ -114,6 +111,7 @@ namespace Keysight.IINA.Switch
                             default:
                                 break;
                         }
+                        mCom2Endpoint = (SwitchChannel)output;
                     }
                     break;
                 default:
