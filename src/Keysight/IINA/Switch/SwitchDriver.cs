@@ -34,11 +34,11 @@ namespace Keysight.IINA.Switch
             // later slots stay null.
             mDriver = new AgMWSwitch[addressParts.Length];
 
-            int tt = 0;
+            int index = 0;
             foreach (var address in addressParts)
             {
-                OpenDriverInstance(tt, address);
-                ++tt;
+                OpenDriverInstance(index, address);
+                ++index;
             }
 
             // Channels are chosen only after every driver is open, because the layout depends on
