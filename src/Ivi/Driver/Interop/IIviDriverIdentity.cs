@@ -5,12 +5,12 @@ using System.Runtime.InteropServices;
 namespace Ivi.Driver.Interop
 {
 	/// <summary>
-	/// InterfaceType 1 is InterfaceIsIUnknown. Member order must match the IVI identity vtable.
+	/// Member order must match the IVI identity vtable.
 	/// </summary>
 	[Guid("47ED5186-A398-11D4-BA58-000064657374")]
-	[ComImport, InterfaceType((short)1)]
+	[ComImport, InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	[TypeIdentifier]
-	public interface IIviDriverIdentity : Ivi.Driver.Interop.IIviComponentIdentity 
+	public interface IIviDriverIdentity : IIviComponentIdentity 
 	{
 		/// <summary>
 		/// Model string reported by the instrument, which can be used to pick the matching

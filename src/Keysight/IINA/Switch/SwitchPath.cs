@@ -139,7 +139,7 @@ namespace Keysight.IINA.Switch
     /// </summary>
     internal sealed class SwitchPathM9155C : SwitchPath
     {
-        readonly Agilent.AgMWSwitch.Interop.IAgMWSwitchRoute mSwitchingRoute;
+        readonly IAgMWSwitchRoute mSwitchingRoute;
 
         /// <summary>
         /// The route must be stored before Connect runs, because Connect can call SetEndpoint,
@@ -283,7 +283,7 @@ namespace Keysight.IINA.Switch
     /// </summary>
     internal sealed class SwitchPathM9156C : SwitchPath
     {
-        readonly Agilent.AgMWSwitch.Interop.IAgMWSwitchRoute mSwitchingRoute;
+        readonly IAgMWSwitchRoute mSwitchingRoute;
 
         internal SwitchPathM9156C(
             IAgMWSwitchRoute route,
@@ -418,7 +418,7 @@ namespace Keysight.IINA.Switch
     /// </summary>
     internal sealed class SwitchPathM9161D : SwitchPath
     {
-        readonly Agilent.AgMWSwitch.Interop.IAgMWSwitchRoute mSwitchingRoute;
+        readonly IAgMWSwitchRoute mSwitchingRoute;
 
         internal SwitchPathM9161D(
             IAgMWSwitchRoute route,
