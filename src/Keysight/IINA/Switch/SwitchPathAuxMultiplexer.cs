@@ -15,11 +15,11 @@ namespace Keysight.IINA.Switch
         private ISwitchChannel mDefaultPath1Out;
         string mCom2Input = "";
 
-        public SwitchPathAuxMultiplexer(IAgMWSwitchRoute[] route, ISwitchChannel defaultPath1In,
+        public SwitchPathAuxMultiplexer(IAgMWSwitchRoute[] routes, ISwitchChannel defaultPath1In,
             ISwitchChannel defaultPath1Out)
             : base(defaultPath1In, defaultPath1Out)
         {
-            mSwitchingRoute = route;
+            mSwitchingRoute = routes;
             mDefaultPath1In = defaultPath1In;
             mDefaultPath1Out = defaultPath1Out;
             Reset();
